@@ -17,8 +17,6 @@ namespace GMime {
 				CreateNativeObject (new IntPtr[0], new GLib.Value[0], 0);
 				return;
 			}
-			// Set before Raw so the wrapper takes ownership of the new native object's reference.
-			owned = true;
 			Raw = g_mime_content_disposition_new();
 		}
 
@@ -33,7 +31,6 @@ namespace GMime {
 				throw new InvalidOperationException ("Can't override this constructor.");
 			}
 			IntPtr native_str = GLib.Marshaller.StringToPtrGStrdup (str);
-			owned = true;
 			Raw = g_mime_content_disposition_new_from_string(native_str);
 			// The input buffer is freed right after the call, as the native constructor is given
 			// only a temporary copy.

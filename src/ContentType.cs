@@ -17,9 +17,6 @@ namespace GMime {
 			}
 			IntPtr native_type = GLib.Marshaller.StringToPtrGStrdup (type);
 			IntPtr native_subtype = GLib.Marshaller.StringToPtrGStrdup (subtype);
-			// Ownership is claimed before Raw is assigned so the new native object's reference
-			// belongs to this wrapper.
-			owned = true;
 			Raw = g_mime_content_type_new(native_type, native_subtype);
 			// The temporary native copies of type and subtype are freed after the call, which
 			// means the native object must not rely on them afterwards.
@@ -36,7 +33,6 @@ namespace GMime {
 				throw new InvalidOperationException ("Can't override this constructor.");
 			}
 			IntPtr native_str = GLib.Marshaller.StringToPtrGStrdup (str);
-			owned = true;
 			Raw = g_mime_content_type_new_from_string(native_str);
 			GLib.Marshaller.Free (native_str);
 		}
