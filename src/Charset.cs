@@ -5,6 +5,10 @@ namespace GMime {
 	[StructLayout(LayoutKind.Sequential)]
 	[GLib.GTypeStruct]
 	public struct Charset {
+
+		public uint Mask;
+		public uint Level;
+
 		[DllImport("gmime", CallingConvention = CallingConvention.Cdecl)]
 		static extern IntPtr g_mime_charset_locale_name();
 
