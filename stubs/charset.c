@@ -119,10 +119,10 @@ const char *g_mime_charset_locale_name (void)
 	return g_mime_charset_canon_name (codeset);
 }
 
-/* TRUE when iconv converts the UTF-8 text into the charset without a loss. */
-static gboolean converts (const char *text, gssize len, const char *charset)
+/* TRUE when iconv converts the UTF-8 text into the charset (an iconv name) without a loss. */
+static gboolean converts (const char *text, gssize len, const char *iconv_name)
 {
-	char *out = g_convert (text, len, g_mime_charset_iconv_name (charset), "UTF-8", NULL, NULL, NULL);
+	char *out = g_convert (text, len, iconv_name, "UTF-8", NULL, NULL, NULL);
 	g_free (out);
 	return out != NULL;
 }
@@ -178,5 +178,5 @@ gboolean g_mime_charset_can_encode (GMimeCharset *state, const char *charset, co
 	for (i = 0; i < N_CANDIDATES; i++)
 		if (!strcmp (canon, candidates[i]))
 			return (state->mask & (1u << i)) != 0;
-	return converts (text, len, charset);
+	return converts (text, len, g_mime_charset_iconv_name (charset));
 }
