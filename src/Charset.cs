@@ -90,8 +90,7 @@ namespace GMime {
 			IntPtr native_text = GLib.Marshaller.StringToPtrGStrdup (text);
 			// The length passed is the UTF-8 byte count, not text.Length, because the native side
 			// reads bytes; "é" is one char but two bytes.
-			bool raw_ret = g_mime_charset_can_encode(ref this, native_charset, native_text, (uint) System.Text.Encoding.UTF8.GetByteCount (text));
-			bool ret = raw_ret;
+			bool ret = g_mime_charset_can_encode(ref this, native_charset, native_text, (uint) System.Text.Encoding.UTF8.GetByteCount (text));
 			GLib.Marshaller.Free (native_charset);
 			GLib.Marshaller.Free (native_text);
 			return ret;

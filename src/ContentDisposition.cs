@@ -86,9 +86,7 @@ namespace GMime {
 
 		public bool IsAttachment { 
 			get {
-				bool raw_ret = g_mime_content_disposition_is_attachment(Handle);
-				bool ret = raw_ret;
-				return ret;
+				return g_mime_content_disposition_is_attachment(Handle);
 			}
 		}
 

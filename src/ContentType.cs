@@ -136,8 +136,7 @@ namespace GMime {
 			IntPtr native_subtype = GLib.Marshaller.StringToPtrGStrdup (subtype);
 			// Both strings are converted before the call and freed only after the result has been
 			// read into ret.
-			bool raw_ret = g_mime_content_type_is_type(Handle, native_type, native_subtype);
-			bool ret = raw_ret;
+			bool ret = g_mime_content_type_is_type(Handle, native_type, native_subtype);
 			GLib.Marshaller.Free (native_type);
 			GLib.Marshaller.Free (native_subtype);
 			return ret;
