@@ -168,7 +168,7 @@ namespace GMime {
 		/// of an exception.
 		/// </summary>
 		public static Charset Zero = new Charset ();
-		public static unsafe Charset New (IntPtr raw) {
+		public static Charset New (IntPtr raw) {
 			if (raw == IntPtr.Zero) {
 				return GMime.Charset.Zero;
 			}
